@@ -29,10 +29,9 @@ namespace PostgreSql
         private class Select
         {
             public string Columns, From, Where, GroupBy, OrderBy, Limit;
-            public bool Distinct;
             public object Row;
 
-            public override string ToString() => "SELECT " + (Distinct ? "DISTINCT " : "") + (Columns ?? "*") + " FROM " + From
+            public override string ToString() => "SELECT " + (Columns ?? "*") + " FROM " + From
                 + (Where == null ? "" : " WHERE " + Where) + (GroupBy == null ? "" : " GROUP BY " + GroupBy)
                 + (OrderBy == null ? "" : " ORDER BY " + OrderBy) + (Limit == null ? "" : " LIMIT " + Limit);
         }
@@ -75,17 +74,19 @@ namespace PostgreSql
             {
                 case DbScanExpression scan:
                     return new Select { From = Table(scan.Target) + " AS " + Quote(name), Row = name };
+                case DbNewInstanceExpression single:
+                    return new Select { From = "(SELECT " + Scalar(single.Arguments.Single()) + " AS \"X\") AS " + Quote(name), Row = name };
                 case DbFilterExpression filter:
-                    s = Input(filter.Input, x => x.Columns != null || x.Limit != null || x.Distinct);
+                    s = Input(filter.Input, x => x.Columns != null || x.Limit != null);
                     var where = Scalar(filter.Predicate);
                     s.Where = s.Where == null ? where : "(" + s.Where + ") AND " + where;
                     return s;
                 case DbProjectExpression project:
-                    s = Input(project.Input, x => x.Columns != null || x.Distinct);
+                    s = Input(project.Input, x => x.Columns != null);
                     s.Columns = Columns(project.Projection);
                     return s;
                 case DbSortExpression sort:
-                    s = Input(sort.Input, x => x.Columns != null || x.Limit != null || x.Distinct);
+                    s = Input(sort.Input, x => x.Columns != null || x.Limit != null);
                     s.OrderBy = string.Join(", ", sort.SortOrder.Select(k => Scalar(k.Expression) + (k.Ascending ? "" : " DESC")));
                     return s;
                 case DbLimitExpression limit:
@@ -93,16 +94,10 @@ namespace PostgreSql
                     if (s.Limit != null) s = Wrap(s, name);
                     s.Limit = Scalar(limit.Limit);
                     return s;
-                case DbDistinctExpression distinct:
-                    s = Relation(distinct.Argument, name);
-                    if (s.Limit != null) s = Wrap(s, name);
-                    s.Distinct = true;
-                    return s;
                 case DbJoinExpression join:
                     var left = FromItem(join.Left);
                     var right = FromItem(join.Right);
-                    var kind = join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN "
-                        : join.ExpressionKind == DbExpressionKind.FullOuterJoin ? " FULL OUTER JOIN " : " INNER JOIN ";
+                    var kind = join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN " : " INNER JOIN ";
                     return new Select
                     {
                         From = left + kind + right + " ON " + Scalar(join.JoinCondition),
@@ -110,7 +105,7 @@ namespace PostgreSql
                     };
                 case DbGroupByExpression group:
                     s = Relation(group.Input.Expression, group.Input.VariableName);
-                    if (s.Columns != null || s.Limit != null || s.Distinct) s = Wrap(s, group.Input.VariableName);
+                    if (s.Columns != null || s.Limit != null) s = Wrap(s, group.Input.VariableName);
                     _rows[group.Input.VariableName] = _rows[group.Input.GroupVariableName] = s.Row;
                     var names = ((RowType)((CollectionType)group.ResultType.EdmType).TypeUsage.EdmType).Properties;
                     var keys = group.Keys.Select(Scalar).ToList();
@@ -131,7 +126,7 @@ namespace PostgreSql
 
         private string FromItem(DbExpressionBinding input)
         {
-            var s = Input(input, x => x.Columns != null || x.Where != null || x.Limit != null || x.OrderBy != null || x.Distinct);
+            var s = Input(input, x => x.Columns != null || x.Where != null || x.Limit != null || x.OrderBy != null);
             return input.Expression is DbJoinExpression ? "(" + s.From + ")" : s.From;
         }
 
@@ -148,12 +143,8 @@ namespace PostgreSql
             return string.Join(", ", instance.Arguments.Select((a, i) => Scalar(a) + " AS " + Quote(properties[i].Name)));
         }
 
-        private string Aggregate(DbAggregate aggregate)
-        {
-            var function = ((DbFunctionAggregate)aggregate).Function.Name.ToUpperInvariant();
-            var sql = (function == "COUNT_BIG" ? "COUNT" : function) + "(" + (((DbFunctionAggregate)aggregate).Distinct ? "DISTINCT " : "") + Scalar(aggregate.Arguments[0]) + ")";
-            return "CAST(" + sql + " AS " + TypeName(aggregate.ResultType) + ")";
-        }
+        private string Aggregate(DbAggregate aggregate) => "CAST(" + ((DbFunctionAggregate)aggregate).Function.Name
+            + "(" + Scalar(aggregate.Arguments[0]) + ") AS " + TypeName(aggregate.ResultType) + ")";
 
         private object Row(DbExpression e)
         {
@@ -189,6 +180,12 @@ namespace PostgreSql
                 case DbCaseExpression @case:
                     return "CASE" + string.Concat(@case.When.Select((w, i) => " WHEN " + Scalar(w) + " THEN " + Scalar(@case.Then[i])))
                         + " ELSE " + Scalar(@case.Else) + " END";
+                case DbIsEmptyExpression isEmpty:
+                    return "(NOT EXISTS (" + Relation(isEmpty.Argument, "Exists") + "))";
+                case DbArithmeticExpression arithmetic when e.ExpressionKind == DbExpressionKind.Plus || e.ExpressionKind == DbExpressionKind.Minus:
+                    return "(" + Scalar(arithmetic.Arguments[0]) + (e.ExpressionKind == DbExpressionKind.Plus ? " + " : " - ") + Scalar(arithmetic.Arguments[1]) + ")";
+                case DbFunctionExpression function when function.Function.FullName == "Edm.Substring" || function.Function.FullName == "Edm.Length":
+                    return function.Function.Name.ToUpperInvariant() + "(" + string.Join(", ", function.Arguments.Select(Scalar)) + ")";
             }
             throw new NotSupportedException(e.ExpressionKind.ToString());
         }
