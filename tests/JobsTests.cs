@@ -94,6 +94,7 @@ namespace VELTADEX.Maintenance.Tests
             };
             Assert.True((await service.Create(intervention)).Success);
 
+            _context.Configuration.LazyLoadingEnabled = false; // what was not included stays null
             var found = await service.Get(intervention.Id);
             Assert.NotSame(intervention, found);
             Assert.Equal(new object[] { 2, "Registado", "Normal", null }, new object[] { found.Materials.Count, found.Status.Name, found.Priority.Name, found.DateStart });
