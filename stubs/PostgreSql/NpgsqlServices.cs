@@ -53,7 +53,7 @@ namespace PostgreSql
             using (var server = new NpgsqlConnection(builder.ConnectionString))
             using (var command = new NpgsqlCommand(sql, server))
             {
-                if (sql.Contains("@name")) command.Parameters.AddWithValue("name", name);
+                command.Parameters.AddWithValue("name", name);
                 server.Open();
                 return command.ExecuteScalar();
             }

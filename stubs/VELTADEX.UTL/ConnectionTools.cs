@@ -23,8 +23,9 @@ namespace VELTADEX.UTL
             if (!string.IsNullOrEmpty(dataSource)) builder.Host = dataSource;
             if (!string.IsNullOrEmpty(userId)) builder.Username = userId;
             if (!string.IsNullOrEmpty(password)) builder.Password = password;
-            // Npgsql has no Integrated Security keyword: with no password it signs in through GSS.
-            if (integratedSecurity) builder.Password = null;
+            // Npgsql has no Integrated Security keyword: without a user and password it signs in as
+            // the system's user, through GSS where the server asks for it.
+            if (integratedSecurity) builder.Username = builder.Password = null;
             connection.ConnectionString = builder.ConnectionString;
         }
     }
