@@ -3,7 +3,6 @@ using VELTADEX.Maintenance.Entities;
 using VELTADEX.UTL;
 using System.Data.Entity;
 using VELTADEX.UTL.Interfaces;
-using System.Data.Entity.Infrastructure;
 
 namespace VELTADEX.Maintenance
 {
@@ -39,14 +38,5 @@ namespace VELTADEX.Maintenance
         public DbSet<Material> Materials { get; set; }
         public DbSet<Technician> Technicians { get; set; }
         public DbSet<Intervention> Interventions { get; set; }
-
-        /// <summary>
-        /// Explicit implementation so IDbContext callers get the base Entry without it showing on
-        /// the public surface.
-        /// </summary>
-        DbEntityEntry<TEntity> IDbContext.Entry<TEntity>(TEntity entity)
-        {
-            return base.Entry<TEntity>(entity);
-        }
     }
 }
